@@ -85,9 +85,7 @@ namespace Factory.Impl
 		private static ClientType FromIEnum(object obj)
 		{
 			ArrayList al=new ArrayList();
-			IEnumerator en=obj as IEnumerator;
-			if(en==null)
-				en=((IEnumerable)obj).GetEnumerator();
+			IEnumerator en=obj is IEnumerable?((IEnumerable)obj).GetEnumerator():(IEnumerator)obj;
 			while(en.MoveNext())
 				al.Add(en.Current);
 			return new ClientArray(al);
