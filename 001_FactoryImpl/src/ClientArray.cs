@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using System.Collections;
-using System.ComponentModel;
+using System.Reflection;
 namespace Factory.Impl {
 	/// <summary>
 	/// An ordered list of converted items. Each child element becomes one item, and each item is
@@ -40,9 +40,8 @@ namespace Factory.Impl {
 			} else throw new Exception("不能从ClientArray转换到:" + t.FullName + "\n该类型不是Array，也不是IList");
 		}
 		private static Type GetIListItemType(Type t) {
-			PropertyDescriptor pd = TypeDescriptor.GetDefaultProperty(t);
+			PropertyInfo pd = t.GetProperty("Item", new Type[]{typeof(int)});
 			if (pd==null) return null;
-			if (pd.Name!="Item") return null;
 			return pd.PropertyType;
 		}
 		protected internal override void FormatElement(XmlElement e) {
