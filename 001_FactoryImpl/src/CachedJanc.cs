@@ -11,7 +11,7 @@ namespace Factory.Impl
 
 		static CachedJanc()
 		{
-			_htJancDefine=new Hashtable();
+			_htJancDefine=Hashtable.Synchronized(new Hashtable());
 		}
 
 		public static JancDefineInfo GetJancDefineInfo(string filepath)
