@@ -52,6 +52,8 @@ namespace Tests
 			Assert.Equal(2.5f,Parse("<arg type='number'>2.5</arg>").ChangeToType(typeof(float)));
 			Assert.Equal(DayOfWeek.Monday,Parse("<arg type='string'>monday</arg>").ChangeToType(typeof(DayOfWeek)));
 			Assert.Equal(new DateTime(1970,1,1).ToLocalTime().AddDays(1),Parse("<arg type='datetime'>86400000</arg>").ChangeToType(typeof(DateTime)));
+			// 2024-07-01 00:00 UTC lies in summer time in the test run's zone (test.runsettings).
+			Assert.Equal(new DateTime(2024,7,1),((DateTime)Parse("<arg type='datetime'>1719792000000</arg>").ChangeToType(typeof(DateTime))).ToUniversalTime());
 			Assert.Throws<Exception>(()=>Parse("<arg type='function'/>"));
 			Assert.Throws<Exception>(()=>Parse("<arg/>"));
 		}
@@ -81,6 +83,7 @@ namespace Tests
 			Assert.Equal("<response type=\"boolean\">False</response>",Format(false));
 			Assert.Equal("<response type=\"string\">Monday</response>",Format(DayOfWeek.Monday));
 			Assert.Equal("<response type=\"datetime\">86400000</response>",Format(new DateTime(1970,1,1).ToLocalTime().AddDays(1)));
+			Assert.Equal("<response type=\"datetime\">1719792000000</response>",Format(new DateTime(2024,7,1).ToLocalTime()));
 			Assert.Equal("<response type=\"complex\" tostring=\"a\" />",Format('a'));
 			Assert.Equal("<response type=\"array\"><i type=\"number\">1</i><i type=\"string\">x</i></response>",Format(new object[]{1,"x"}));
 			Assert.Equal("<response type=\"array\"><i type=\"number\">1</i><i type=\"string\">x</i></response>",Format(Fixtures.Gen()));

@@ -4,9 +4,9 @@ namespace Factory.Impl {
 	class ClientDateTime : ClientType {
 		private DateTime v;
 		internal ClientDateTime(XmlElement e) {
-			// The text is milliseconds past the Unix epoch, shown in local time. "86400000" means
+			// The text is milliseconds past the Unix epoch (UTC), shown in local time. "86400000" means
 			// one day later, and FormatElement reverses this.
-			this.v = new DateTime(1970,1,1).ToLocalTime() + TimeSpan.FromMilliseconds(double.Parse(e.InnerText));
+			this.v = (new DateTime(1970,1,1) + TimeSpan.FromMilliseconds(double.Parse(e.InnerText))).ToLocalTime();
 		}
 		internal ClientDateTime(DateTime dt) {
 			this.v=dt;
@@ -18,7 +18,7 @@ namespace Factory.Impl {
 		protected internal override void FormatElement(XmlElement e) {
 			if (e==null) throw new ArgumentNullException("e");
 			e.SetAttribute("type", "datetime");
-			e.InnerText = (this.v-new DateTime(1970,1,1).ToLocalTime()).TotalMilliseconds.ToString();
+			e.InnerText = (this.v.ToUniversalTime()-new DateTime(1970,1,1)).TotalMilliseconds.ToString();
 		}
 	}
 }
