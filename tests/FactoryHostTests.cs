@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Text;
+using System.Web;
+using Factory.Impl;
 using Xunit;
 
 namespace Tests
@@ -37,6 +40,8 @@ namespace Tests
 			Assert.Contains("var zentanexjancobjectbuilder=function(url,objectname,methods)",script);
 			Assert.EndsWith("\nvar P_JMath=zentanexjancobjectbuilder('http://127.0.0.1:8080"+Sample+"','JMath',['Sqrt','Pow','LeapYear']);",script);
 			Assert.StartsWith("alert('Janc服务器错误\\n",Host.Text(Host.Request(Sample+"?type=script&prefix=P-"),gb));
+			MethodInfo makePath=typeof(ScriptHandler).GetMethod("MakePath",BindingFlags.NonPublic|BindingFlags.Static);
+			Assert.StartsWith("https://example.org/",(string)makePath.Invoke(null,new object[]{new HttpRequest("","https://example.org"+Sample,"type=script")}));
 		}
 
 		[Fact]

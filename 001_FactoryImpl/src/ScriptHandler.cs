@@ -75,8 +75,8 @@ namespace Factory.Impl
 
 		private static string MakePath(HttpRequest r)
 		{
-			// The default port 80 is left out; the scheme is always http.
-			return "http://"+r.Url.Host+(r.Url.Port==80?"":":"+r.Url.Port)+r.FilePath;
+			// The request's scheme is kept, and its default port is left out.
+			return r.Url.Scheme+"://"+r.Url.Host+(r.Url.IsDefaultPort?"":":"+r.Url.Port)+r.FilePath;
 		}
 
 		/// <summary>
