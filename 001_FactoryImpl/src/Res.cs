@@ -267,16 +267,17 @@ var zentanexjancobjectbuilder=function(url,objectname,methods)
 					var xh=xhrequest;
 					xhrequest=null;
 					calling=false;
+					var handler=errhandler;
 					try
 					{
 						var res=ParseResponse(xh);
-						errhandler=null;
+						handler=null;
 						func(res,Call);
 					}
 					catch(x)
 					{
-						if(errhandler)
-							errhandler(x,Call);
+						if(handler)
+							handler(x,Call);
 						else
 							throw(x);
 					}
