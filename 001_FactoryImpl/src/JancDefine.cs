@@ -105,9 +105,9 @@ namespace Factory.Impl {
 			MethodInfo m = t.GetMethod(internalName,BindingFlags.Static|BindingFlags.Public);
 			if (m==null) throw new JancParseException("类型"+type+"中找不到公共静态方法:"+internalName);
 
-			// Any parameter with IsOut set is refused when the definition is parsed.
+			// Any parameter passed by reference (out or ref) is refused when the definition is parsed.
 			foreach(ParameterInfo p in m.GetParameters())
-				if (p.IsOut) throw new JancParseException("不支持out或ref的参数.:" + type + "." + internalName);
+				if (p.IsOut || p.ParameterType.IsByRef) throw new JancParseException("不支持out或ref的参数.:" + type + "." + internalName);
 
 			return new JancMethod(name, m);
 		}
