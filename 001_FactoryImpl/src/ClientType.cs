@@ -20,9 +20,7 @@ namespace Factory.Impl
 				throw(new ArgumentNullException("e"));
 			if(!e.HasAttribute("type"))
 				throw(new Exception("element.@type 没有定义"));
-			// IsInterned returns null for strings not in the intern pool, so a value outside the
-			// literal set falls to default and throws.
-			switch(string.IsInterned(e.GetAttribute("type")))
+			switch(e.GetAttribute("type"))
 			{
 			case "undefined":
 				return new ClientNull();
