@@ -88,12 +88,12 @@ namespace Factory.Impl
 			System.Text.RegularExpressions.Regex r=new System.Text.RegularExpressions.Regex(@"\\|\""|\r|\n|\'|\<|\>|\&",System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.Singleline);
 
 			return r.Replace(str,
-				new System.Text.RegularExpressions.MatchEvaluator(EncodeJScript_1));
+				new System.Text.RegularExpressions.MatchEvaluator(EncodeJScriptChar));
 		}
 
-		private static string EncodeJScript_1(System.Text.RegularExpressions.Match m)
+		private static string EncodeJScriptChar(System.Text.RegularExpressions.Match m)
 		{
-			int ch=(int)m.Value[0];
+			int ch=m.Value[0];
 			string alphabet="0123456789ABCDEF";
 			// Only the low byte is written; every character the regex matches is below 128, so
 			// this loses nothing.
