@@ -67,7 +67,7 @@ namespace Factory.Impl
 				throw(new JancParseException("根节点必须是 janc "));
 			}
 			JancDefine jd=new JancDefine();
-			string sessionvalue=Convert.ToString(xd.DocumentElement.GetAttribute("session")).ToLower();
+			string sessionvalue=xd.DocumentElement.GetAttribute("session").ToLower();
 			switch(sessionvalue)
 			{
 			case "":case "default":

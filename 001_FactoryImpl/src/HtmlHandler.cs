@@ -11,7 +11,7 @@ namespace Factory.Impl
 		public static void Handle(HttpContext context)
 		{
 			string janckey=context.Request.PhysicalPath;
-			JancDefine jancdefine=CachedJanc.GetJancDefine(janckey);
+			CachedJanc.GetJancDefine(janckey);
 
 			context.Response.ContentType="text/html";
 

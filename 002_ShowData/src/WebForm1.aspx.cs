@@ -39,8 +39,7 @@ namespace ShowData
 
 
 			string col,row,sheet,val;
-			string myscript="";
-			myscript="<script language=JavaScript>	\n";
+			string myscript="<script language=JavaScript>	\n";
 			for ( int i=0;i<dt.Rows.Count;i++)
 			{
 				// JavaScriptStringEncode escapes quotes, backslashes and control characters so
