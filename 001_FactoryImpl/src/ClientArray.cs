@@ -34,15 +34,15 @@ namespace Factory.Impl {
 				if (itemType==null) throw new Exception("不能从ClientArray转换到:" + t.FullName + "\n" + t.FullName + "没有默认属性或默认属性不是Item");
 				if (itemType==typeof(object)) throw new Exception("不能从ClientArray转换到:" + t.FullName + "\n" + t.FullName + "的默认属性为object，无法反序列化成员信息");
 				// The list type needs a public parameterless constructor.
-				IList temp = (IList)Activator.CreateInstance(t);
-				for (int i=0;i<this.al.Count;++i) temp.Add(((ClientType)this.al[i]).ChangeToType(itemType));
-				return temp;
+				IList list = (IList)Activator.CreateInstance(t);
+				for (int i=0;i<this.al.Count;++i) list.Add(((ClientType)this.al[i]).ChangeToType(itemType));
+				return list;
 			} else throw new Exception("不能从ClientArray转换到:" + t.FullName + "\n该类型不是Array，也不是IList");
 		}
 		private static Type GetIListItemType(Type t) {
-			PropertyInfo pd = t.GetProperty("Item", new Type[]{typeof(int)});
-			if (pd==null) return null;
-			return pd.PropertyType;
+			PropertyInfo pi = t.GetProperty("Item", new Type[]{typeof(int)});
+			if (pi==null) return null;
+			return pi.PropertyType;
 		}
 		protected internal override void FormatElement(XmlElement e) {
 			if (e==null) throw new ArgumentNullException("e");

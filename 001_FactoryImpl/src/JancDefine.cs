@@ -168,7 +168,7 @@ namespace Factory.Impl {
 		}
 		public JancMethod this[string name]{
 			get{
-				foreach (JancMethod jo in this.al) if (jo.Name==name) return jo;
+				foreach (JancMethod jm in this.al) if (jm.Name==name) return jm;
 				return null;
 			}
 		}
